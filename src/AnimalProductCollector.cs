@@ -19,6 +19,8 @@ public class AnimalProductCollector : ICollector
 
     public bool CollectItems(StardewValley.GameLocation location, List<AutoGrabberInfo> autoGrabbers)
     {
+        if (!config.CollectAnimalProducts) return false;
+
         // Only the interior of a farm building whose type contains barn, coop or stable is
         // scanned, so products lying outdoors are never picked up here.
         if (!IsAnimalBuilding(location)) return false;

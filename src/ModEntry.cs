@@ -1102,7 +1102,7 @@ public class ModEntry : Mod
         // Reset to default
         configMenu.Register(
             mod: this.ModManifest,
-            reset: () => this.Config = new ModConfig(),
+            reset: () => this.CollectionManager = new CollectionManager(this, this.Config = new ModConfig()),
             save: () => this.Helper.WriteConfig(this.Config)
         );
 
