@@ -261,21 +261,11 @@ public class JobTests
     public void GainExperienceOffAwardsNone()
     {
         var world = new World();
-        var chest = world.Grabber(world.Greenhouse);
-        world.Grabber(world.Coop);
-        world.Grabber(world.Barn);
-        world.Grabber(world.Hutch);
-        World.Crop(world.Greenhouse, 1, 0, "472");
-        World.FruitTree(world.Greenhouse, 4, 4, fruit: 1);
-        World.Machine(world.Greenhouse, 5, 5, "(BC)128", "(O)404");
-        World.Machine(world.Greenhouse, 6, 5, "(BC)105", "(O)725");
-        World.Put(world.Coop, 2, 2, "176");
-        World.Put(world.Hutch, 2, 2, "766");
-        World.Put(world.Farm, 43, 26, "430");
+        var chests = world.OneOfEach();
 
         world.Load(new ModConfig { GainExperience = false }).DayStart();
 
-        Assert.Equal(4, chest.Items.Count);
+        Assert.Equal("Parsnip q0 x2, Apricot q0 x1, Common Mushroom q0 x1, Oak Resin q0 x1", World.Contents(chests[0]));
         Assert.Empty(world.Farm.Objects);
         Assert.Equal(new int[5], Game1.player.experiencePoints);
     }

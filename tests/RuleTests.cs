@@ -1,5 +1,4 @@
 using System.Text.Json;
-using Microsoft.Xna.Framework;
 using StardewModdingAPI;
 using StardewValley;
 using VelviTia;
@@ -91,17 +90,7 @@ public class RuleTests
     public void EachCollectorStopsWhenItsSwitchIsOff()
     {
         var world = new World();
-        var chests = new[] { world.Grabber(world.Greenhouse), world.Grabber(world.Coop), world.Grabber(world.Barn), world.Grabber(world.Hutch) };
-        World.Crop(world.Greenhouse, 1, 0, "472");
-        var pot = new StardewValley.Objects.IndoorPot();
-        pot.hoeDirt.Value.crop = World.ReadyCrop("472");
-        world.Greenhouse.Objects[new Vector2(2, 0)] = pot;
-        World.FruitTree(world.Greenhouse, 4, 4, fruit: 1);
-        World.Machine(world.Greenhouse, 5, 5, "(BC)128", "(O)404");
-        World.Machine(world.Greenhouse, 6, 5, "(BC)105", "(O)725");
-        World.Put(world.Coop, 2, 2, "176");
-        World.Put(world.Hutch, 2, 2, "766");
-        World.Put(world.Farm, 43, 26, "430");
+        var chests = world.OneOfEach();
 
         world.Load(new ModConfig
         {

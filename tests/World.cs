@@ -90,6 +90,23 @@ public class World
         return chest;
     }
 
+    /// <summary>Grabbers in the greenhouse, coop, barn and hutch, and one of each thing a collector takes.</summary>
+    public Chest[] OneOfEach()
+    {
+        var chests = new[] { Grabber(Greenhouse), Grabber(Coop), Grabber(Barn), Grabber(Hutch) };
+        Crop(Greenhouse, 1, 0, "472");
+        var pot = new IndoorPot();
+        pot.hoeDirt.Value.crop = ReadyCrop("472");
+        Greenhouse.Objects[new Vector2(2, 0)] = pot;
+        FruitTree(Greenhouse, 4, 4, fruit: 1);
+        Machine(Greenhouse, 5, 5, "(BC)128", "(O)404");
+        Machine(Greenhouse, 6, 5, "(BC)105", "(O)725");
+        Put(Coop, 2, 2, "176");
+        Put(Hutch, 2, 2, "766");
+        Put(Farm, 43, 26, "430");
+        return chests;
+    }
+
     public static Object Put(GameLocation location, int x, int y, string id, int stack = 1)
         => location.Objects[new Vector2(x, y)] = (Object)ItemRegistry.Create(id, stack);
 
