@@ -17,7 +17,8 @@ public class JobTests
         var chest = world.Grabber(world.Coop);
         World.Put(world.Coop, 2, 2, "176");
 
-        world.Load().DayStart();
+        world.Load().Events.RaiseGameLaunched();
+        world.DayStart();
 
         var written = JsonSerializer.Deserialize<ModConfig>(File.ReadAllText(World.ConfigPath))!;
         Assert.Equal(JsonSerializer.Serialize(new ModConfig()), JsonSerializer.Serialize(written));
