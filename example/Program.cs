@@ -20,7 +20,7 @@ foreach (var (id, name, category) in new[]
     ("(O)24", "Parsnip", -75), ("(O)188", "Green Bean", -75), ("(O)591", "Tulip", -80), ("(O)248", "Garlic", -75),
     ("(O)634", "Apricot", -79), ("(O)309", "Acorn", -74), ("(O)725", "Oak Resin", -27), ("(O)404", "Common Mushroom", -81),
     ("(O)176", "Egg", -5), ("(O)184", "Milk", -6), ("(O)440", "Wool", -18), ("(O)766", "Slime", -28),
-    ("(O)557", "Petrified Slime", -15), ("(O)430", "Truffle", -17), ("(BC)165", "Auto-Grabber", 0),
+    ("(O)557", "Petrified Slime", -15), ("(O)430", "Truffle", -17), ("(BC)165", "Auto-Grabber", 0), ("(BC)56", "Slime Ball", 0),
     ("(BC)105", "Tapper", 0), ("(BC)128", "Mushroom Box", 0), ("(BC)62", "Garden Pot", 0), ("(BC)130", "Chest", 0),
 })
     Game1.objectData[id] = new ObjectData { Name = name, Category = category };
@@ -29,7 +29,7 @@ Game1.cropData["473"] = new CropData { HarvestItemId = "188", RegrowDays = 3 };
 Game1.cropData["427"] = new CropData { HarvestItemId = "591" };
 Game1.cropData["476"] = new CropData { HarvestItemId = "248", HarvestMinStack = 1, HarvestMaxStack = 2 };
 Game1.fruitTreeData["629"] = new FruitTreeData { Fruit = { new GenericSpawnItemData { ItemId = "(O)634" } } };
-Game1.wildTreeData["1"] = new WildTreeData { SeedItemId = "(O)309" };
+Game1.wildTreeData["1"] = new WildTreeData { SeedItemId = "(O)309", TapItems = { new GenericSpawnItemData { ItemId = "(O)725" } } };
 Game1.uniqueIDForThisGame = 123456789;
 Game1.daysPlayed = 30;
 Game1.player.UniqueMultiplayerID = 1;
@@ -60,6 +60,7 @@ seedTree.growthStage.Value = 5;
 seedTree.hasSeed.Value = true;
 greenhouse.terrainFeatures[new Vector2(2, 8)] = seedTree;
 AddMachine(greenhouse, 12, 6, "(BC)105", "(O)725");
+greenhouse.terrainFeatures[new Vector2(12, 6)] = new Tree("1");
 AddMachine(greenhouse, 13, 6, "(BC)128", "(O)404");
 
 AddGrabber(coop, 1, 1);
@@ -71,6 +72,7 @@ barn.Objects[new Vector2(5, 2)] = (Object)ItemRegistry.Create("440");
 AddGrabber(hutch, 1, 1);
 hutch.Objects[new Vector2(3, 3)] = (Object)ItemRegistry.Create("766", 3);
 hutch.Objects[new Vector2(4, 3)] = (Object)ItemRegistry.Create("557");
+hutch.Objects[new Vector2(5, 3)] = (Object)ItemRegistry.Create("(BC)56");
 farm.Objects[new Vector2(43, 26)] = (Object)ItemRegistry.Create("430");
 farm.Objects[new Vector2(45, 28)] = (Object)ItemRegistry.Create("430");
 
@@ -95,7 +97,7 @@ events.World.RaiseObjectListChanged(coop);
 foreach (var location in new[] { greenhouse, coop, barn, hutch })
     foreach (var grabber in location.Objects.Values.Where(obj => obj.QualifiedItemId == "(BC)165"))
         Console.WriteLine($"Grabber in {location.Name}: {string.Join(", ", ((Chest)grabber.heldObject.Value!).Items.Select(item => $"{item!.Name} q{item.Quality} x{item.Stack}"))}");
-Console.WriteLine($"Left in the greenhouse: the {Game1.objectData["(O)591"].Name} crop: {((HoeDirt)greenhouse.terrainFeatures[new Vector2(7, 5)]).crop != null}, the seed on the tree: {seedTree.hasSeed.Value}");
+Console.WriteLine($"Left in the greenhouse: the {Game1.objectData["(O)591"].Name} crop: {((HoeDirt)greenhouse.terrainFeatures[new Vector2(7, 5)]).crop != null}, the seed on the tree: {seedTree.hasSeed.Value}, the tapper's next product: {greenhouse.Objects[new Vector2(12, 6)].heldObject.Value?.Name}");
 Console.WriteLine($"Experience: farming {Game1.player.experiencePoints[Farmer.farmingSkill]}, foraging {Game1.player.experiencePoints[Farmer.foragingSkill]}");
 
 GameLocation AddBuilding(string type, GameLocation interior, int x, int y, int width, int height)

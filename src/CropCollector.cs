@@ -67,13 +67,14 @@ public class CropCollector : ICollector
             if (!nearbyGrabbers.Any())
                 continue;
 
-            // The harvest is rolled before the grabber is known, so an item that fits no grabber
-            // is discarded and the crop is left untouched.
+            // The harvest is rolled before the grabber is known, so an item, or the part of it, that
+            // fits no grabber is discarded; when nothing fits, the crop is left untouched.
             var harvestedItems = HarvestCrop(harvest.crop, harvest.position);
             var collected = false;
 
             foreach (var item in harvestedItems)
             {
+                var stack = item.Stack;
                 foreach (var grabber in nearbyGrabbers)
                 {
                     if (grabber.TryAddItem(item))
@@ -82,9 +83,10 @@ public class CropCollector : ICollector
                         break;
                     }
                 }
+                collected |= item.Stack < stack;
             }
 
-            // The crop is reset or destroyed only once at least one item was stored in full.
+            // The crop is reset or destroyed once at least part of an item was stored.
             if (collected)
             {
                 // For a regrowing crop the phase day counter is set to the regrow days, which
@@ -142,6 +144,7 @@ public class CropCollector : ICollector
 
             foreach (var item in harvestedItems)
             {
+                var stack = item.Stack;
                 foreach (var grabber in nearbyGrabbers)
                 {
                     if (grabber.TryAddItem(item))
@@ -150,6 +153,7 @@ public class CropCollector : ICollector
                         break;
                     }
                 }
+                collected |= item.Stack < stack;
             }
 
             if (collected)

@@ -54,18 +54,22 @@ public class FruitTreeCollector : ICollector
         var nearbyGrabbers = autoGrabbers.Where(g => g.IsInRange(position, -1, "Walk")).ToList();
         if (!nearbyGrabbers.Any()) return false;
 
-        // Every piece of fruit is turned into one stack of the first listed fruit ID at one
-        // quality, sized to the number of pieces on the tree.
+        // The pieces of the kind that hangs first on the tree are turned into one stack at one
+        // quality; pieces of another kind wait for the next pass.
         var fruit = CreateFruit(fruitTree);
         if (fruit == null) return false;
+        var fruitCount = fruit.Stack;
 
         foreach (var grabber in nearbyGrabbers)
         {
-            if (grabber.TryAddItem(fruit))
+            var storedAll = grabber.TryAddItem(fruit);
+            if (storedAll || (grabber == nearbyGrabbers[^1] && fruit.Stack < fruitCount))
             {
-                // The tree's fruit is cleared only after a grabber has taken the whole stack, so
-                // fruit that finds no room stays on the tree.
-                fruitTree.fruit.Clear();
+                // Only the pieces that the grabbers took leave the tree, so fruit that finds no
+                // room stays on it.
+                var stored = storedAll ? fruitCount : fruitCount - fruit.Stack;
+                foreach (var piece in fruitTree.fruit.Where(piece => piece.QualifiedItemId == fruit.QualifiedItemId).Take(stored).ToList())
+                    fruitTree.fruit.Remove(piece);
 
                 if (config.GainExperience)
                 {
@@ -124,11 +128,11 @@ public class FruitTreeCollector : ICollector
         var treeData = fruitTree.GetData();
         if (treeData == null) return null;
 
-        var fruitId = treeData.Fruit.FirstOrDefault()?.ItemId;
+        var fruitId = fruitTree.fruit[0].QualifiedItemId;
         if (string.IsNullOrEmpty(fruitId)) return null;
 
         var fruitQuality = GetFruitQuality(fruitTree);
-        var fruitStack = fruitTree.fruit.Count;
+        var fruitStack = fruitTree.fruit.Count(piece => piece.QualifiedItemId == fruitId);
 
         return ItemRegistry.Create(fruitId, fruitStack, fruitQuality);
     }

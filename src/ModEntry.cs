@@ -968,7 +968,7 @@ public class ModEntry : Mod
             
             // Auto-grabbers ARE the storage locations - items are stored directly in them
             var autoGrabber = autoGrabbers
-                .Where(g => Config != null && g.IsInRange(tile, Config.HarvestRange, Config.HarvestRangeMode))
+                .Where(g => Config != null && g.IsInRange(tile, -1, "Walk"))
                 .OrderBy(g => Vector2.Distance(g.Position, tile))
                 .FirstOrDefault();
                 

@@ -87,7 +87,8 @@ namespace VelviTia
             string itemId = obj.QualifiedItemId;
             
             return itemId == "(O)766" ||  // Slime
-                   itemId == "(O)557";    // Petrified Slime
+                   itemId == "(O)557" ||  // Petrified Slime
+                   itemId == "(BC)56";    // Slime Ball, which slimes leave on the floor
         }
     }
 }

@@ -37,14 +37,14 @@ namespace VelviTia
                 {
                     // OR-assignment keeps true once any tapper has been harvested, while the rest
                     // are still tried.
-                    anyCollected |= HarvestTapper(obj, position, autoGrabbers);
+                    anyCollected |= HarvestTapper(location, obj, position, autoGrabbers);
                 }
             }
 
             return anyCollected;
         }
 
-        private bool HarvestTapper(StardewValley.Object tapper, Microsoft.Xna.Framework.Vector2 position, List<AutoGrabberInfo> autoGrabbers)
+        private bool HarvestTapper(GameLocation location, StardewValley.Object tapper, Microsoft.Xna.Framework.Vector2 position, List<AutoGrabberInfo> autoGrabbers)
         {
             // Find auto-grabbers that can reach this specific tapper
             var reachableAutoGrabbers = autoGrabbers.Where(g => g.IsInRange(position, -1, "Walk")).ToList();
@@ -71,6 +71,9 @@ namespace VelviTia
                     // All three fields are reset together, so HasReadyProduct reports false until
                     // the tapper produces again.
                     tapper.showNextIndex.Value = false;
+                    // The tree under the tapper loads its next product, as when a player empties it.
+                    if (location.terrainFeatures.TryGetValue(position, out var feature) && feature is StardewValley.TerrainFeatures.Tree tree)
+                        tree.UpdateTapperProduct(tapper, product);
                     
                     // Gain foraging experience
                     if (config.GainExperience)

@@ -251,6 +251,14 @@ namespace StardewValley.TerrainFeatures
         public Tree(string id) => this.id = id;
 
         public WildTreeData? GetData() => Game1.wildTreeData.GetValueOrDefault(id);
+
+        /// <summary>Loads an emptied tapper with the tree's first tap item; making it ready later is the host's clock, not modelled here.</summary>
+        public void UpdateTapperProduct(Object tapper, Object? previousOutput = null)
+        {
+            var tapItemId = GetData()?.TapItems.FirstOrDefault()?.ItemId;
+            if (tapItemId != null)
+                tapper.heldObject.Value = (Object)ItemRegistry.Create(tapItemId);
+        }
     }
 
     public class LargeTerrainFeature
@@ -328,5 +336,6 @@ namespace StardewValley.GameData.WildTrees
     public class WildTreeData
     {
         public string? SeedItemId { get; set; }
+        public List<GenericSpawnItemData> TapItems { get; set; } = new();
     }
 }

@@ -136,12 +136,15 @@ public class JobTests
         var world = new World();
         var chest = world.Grabber(world.Greenhouse);
         var tree = World.FruitTree(world.Greenhouse, 4, 4, fruit: 3);
+        var struck = World.FruitTree(world.Greenhouse, 6, 6, fruit: 1);
+        struck.fruit.Insert(0, ItemRegistry.Create("382"));
 
         world.Load().DayStart();
 
-        Assert.Equal("Apricot q0 x3", World.Contents(chest));
+        Assert.Equal("Apricot q0 x3, Coal q0 x1", World.Contents(chest));
         Assert.Empty(tree.fruit);
-        Assert.Equal(7, World.ForagingXp);
+        Assert.Equal("(O)634", Assert.Single(struck.fruit).QualifiedItemId);
+        Assert.Equal(14, World.ForagingXp);
     }
 
     [Fact]
@@ -168,10 +171,11 @@ public class JobTests
         var chest = world.Grabber(world.Hutch);
         World.Put(world.Hutch, 3, 3, "766", 3);
         World.Put(world.Hutch, 4, 3, "557");
+        World.Put(world.Hutch, 5, 3, "(BC)56");
 
         world.Load().DayStart();
 
-        Assert.Equal("Slime q0 x3, Petrified Slime q0 x1", World.Contents(chest));
+        Assert.Equal("Slime q0 x3, Petrified Slime q0 x1, Slime Ball q0 x1", World.Contents(chest));
         Assert.Single(world.Hutch.Objects);
     }
 
@@ -195,11 +199,12 @@ public class JobTests
         var world = new World();
         var chest = world.Grabber(world.Greenhouse);
         var tapper = World.Machine(world.Greenhouse, 5, 5, "(BC)105", "(O)725");
+        world.Greenhouse.terrainFeatures[new Vector2(5, 5)] = new Tree("1");
 
         world.Load().DayStart();
 
         Assert.Equal("Oak Resin q0 x1", World.Contents(chest));
-        Assert.Null(tapper.heldObject.Value);
+        Assert.Equal("(O)725", tapper.heldObject.Value?.QualifiedItemId);
         Assert.False(tapper.readyForHarvest.Value);
         Assert.Equal(7, World.ForagingXp);
     }
@@ -230,7 +235,7 @@ public class JobTests
         World.Put(world.Farm, 43, 26, "430");
         World.Put(world.Farm, 5, 60, "430");
 
-        world.Load().DayStart();
+        world.Load(new ModConfig { HarvestRange = 5 }).DayStart();
 
         Assert.Equal("Truffle q0 x1", World.Contents(chest));
         Assert.False(world.Farm.Objects.ContainsKey(new Vector2(43, 26)));

@@ -1,6 +1,9 @@
 using System.Text.Json;
 using StardewModdingAPI;
+using Microsoft.Xna.Framework;
 using StardewValley;
+using StardewValley.GameData.Crops;
+using StardewValley.Objects;
 using VelviTia;
 
 namespace Tests;
@@ -40,6 +43,30 @@ public class RuleTests
         Assert.Equal(2, tree.fruit.Count);
         Assert.Equal(2, world.Coop.Objects.Count);
         Assert.Equal(0, World.FarmingXp + World.ForagingXp);
+    }
+
+    [Fact]
+    public void WhatANearlyFullGrabberStoresIsNotLeftToBeHarvestedAgain()
+    {
+        var world = new World();
+        var chest = world.Grabber(world.Greenhouse);
+        World.Fill(chest);
+        chest.Items[0] = ItemRegistry.Create("24", Chest.maximumStack - 1);
+        chest.Items[1] = ItemRegistry.Create("188", Chest.maximumStack - 1);
+        chest.Items[2] = ItemRegistry.Create("634", Chest.maximumStack - 1);
+        Game1.cropData["474"] = new CropData { HarvestItemId = "24", HarvestMinStack = 2, HarvestMaxStack = 2 };
+        Game1.cropData["475"] = new CropData { HarvestItemId = "188", HarvestMinStack = 2, HarvestMaxStack = 2 };
+        var dirt = World.Crop(world.Greenhouse, 1, 0, "474");
+        var pot = new IndoorPot();
+        pot.hoeDirt.Value.crop = World.ReadyCrop("475");
+        world.Greenhouse.Objects[new Vector2(2, 0)] = pot;
+        var tree = World.FruitTree(world.Greenhouse, 4, 4, fruit: 3);
+
+        world.Load().DayStart();
+
+        Assert.Null(dirt.crop);
+        Assert.Null(pot.hoeDirt.Value.crop);
+        Assert.Equal(2, tree.fruit.Count);
     }
 
     [Fact]

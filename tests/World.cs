@@ -45,7 +45,7 @@ public class World
             ("(O)24", "Parsnip", -75), ("(O)188", "Green Bean", -75), ("(O)591", "Tulip", -80), ("(O)634", "Apricot", -79),
             ("(O)309", "Acorn", -74), ("(O)725", "Oak Resin", -27), ("(O)404", "Common Mushroom", -81), ("(O)176", "Egg", -5),
             ("(O)184", "Milk", -6), ("(O)440", "Wool", -18), ("(O)766", "Slime", -28), ("(O)557", "Petrified Slime", -15),
-            ("(O)430", "Truffle", -17), ("(O)390", "Stone", -16),
+            ("(O)430", "Truffle", -17), ("(O)390", "Stone", -16), ("(O)382", "Coal", -15), ("(BC)56", "Slime Ball", 0),
         }.ToDictionary(data => data.Item1, data => new ObjectData { Name = data.Item2, Category = data.Item3 });
         Game1.cropData = new()
         {
@@ -54,7 +54,7 @@ public class World
             ["427"] = new CropData { HarvestItemId = "591" },
         };
         Game1.fruitTreeData = new() { ["629"] = new FruitTreeData { Fruit = { new GenericSpawnItemData { ItemId = "(O)634" } } } };
-        Game1.wildTreeData = new() { ["1"] = new WildTreeData { SeedItemId = "(O)309" } };
+        Game1.wildTreeData = new() { ["1"] = new WildTreeData { SeedItemId = "(O)309", TapItems = { new GenericSpawnItemData { ItemId = "(O)725" } } } };
         Game1.player = new Farmer { UniqueMultiplayerID = 7 };
         Game1.locations = new() { Farm, Greenhouse, FarmHouse };
         AddBuilding("Coop", Coop, 50, 10, 6, 3);
