@@ -5,7 +5,6 @@ using StardewValley.TerrainFeatures;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PFSpawn = StardewValley.GameData.GenericSpawnItemData;
 
 namespace VelviTia;
 

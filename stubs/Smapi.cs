@@ -178,9 +178,3 @@ namespace StardewModdingAPI.Events
         public ObjectListChangedEventArgs(GameLocation location) => Location = location;
     }
 }
-
-namespace StardewModdingAPI.Utilities
-{
-    /// <summary>The mod imports this namespace but calls nothing in it; a namespace needs a type to exist.</summary>
-    internal static class NamespaceMarker { }
-}
