@@ -62,7 +62,7 @@ public class AnimalProductCollector : ICollector
                     
                     if (config.GainExperience)
                     {
-                        Game1.player.gainExperience(0, 5);
+                        Game1.player.gainExperience(StardewValley.Farmer.farmingSkill, 5);
                     }
                     
                     collectedAny = true;

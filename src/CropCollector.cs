@@ -102,7 +102,7 @@ public class CropCollector : ICollector
 
                 if (config.GainExperience)
                 {
-                    Game1.player.gainExperience(0, GetCropExperience(harvest.crop));
+                    Game1.player.gainExperience(StardewValley.Farmer.farmingSkill, GetCropExperience(harvest.crop));
                 }
 
                 collectedAny = true;
@@ -169,7 +169,7 @@ public class CropCollector : ICollector
 
                 if (config.GainExperience)
                 {
-                    Game1.player.gainExperience(0, GetCropExperience(crop));
+                    Game1.player.gainExperience(StardewValley.Farmer.farmingSkill, GetCropExperience(crop));
                 }
 
                 collectedAny = true;

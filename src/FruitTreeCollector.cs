@@ -72,7 +72,7 @@ public class FruitTreeCollector : ICollector
 
                 if (config.GainExperience)
                 {
-                    Game1.player.gainExperience(2, 7);
+                    Game1.player.gainExperience(StardewValley.Farmer.foragingSkill, 7);
                 }
 
                 return true;
@@ -103,7 +103,7 @@ public class FruitTreeCollector : ICollector
 
                 if (config.GainExperience)
                 {
-                    Game1.player.gainExperience(2, 5);
+                    Game1.player.gainExperience(StardewValley.Farmer.foragingSkill, 5);
                 }
 
                 return true;

@@ -944,7 +944,7 @@ public class ModEntry : Mod
     private void CollectTrufflesInArea(GameLocation farm, HashSet<Vector2> area, List<AutoGrabberInfo> autoGrabbers, Building building)
     {
         var owner = Game1.GetPlayer(building.owner.Value);
-        bool hasTruffleCoordinator = owner?.professions.Contains(16) == true;
+        bool hasBotanist = owner?.professions.Contains(StardewValley.Farmer.botanist) == true;
         
         foreach (var tile in area)
         {
@@ -959,10 +959,10 @@ public class ModEntry : Mod
                 continue;
             }
             
-            // Apply Truffle Coordinator bonus: items with quality less than 4 give quality 4 instead
-            if (hasTruffleCoordinator && obj.Quality < 4)
+            // Apply the Botanist bonus: truffles below iridium quality become iridium
+            if (hasBotanist && obj.Quality < StardewValley.Object.bestQuality)
             {
-                obj.Quality = 4;
+                obj.Quality = StardewValley.Object.bestQuality;
             }
             
             // Auto-grabbers ARE the storage locations - items are stored directly in them
@@ -977,7 +977,7 @@ public class ModEntry : Mod
                 
                 if (Config?.GainExperience == true)
                 {
-                    Game1.player.gainExperience(2, 7); // Foraging experience
+                    Game1.player.gainExperience(StardewValley.Farmer.foragingSkill, 7);
                 }
                 
                 if (Config?.ReportYield == true)
@@ -999,11 +999,11 @@ public class ModEntry : Mod
         }
             
         // Check if tile is blocked (simplified collision check)
-        var blockedPosition = farm.isCollidingPosition(new Rectangle((int)tile.X * 64, (int)tile.Y * 64, 64, 64), 
+        var blockedPosition = farm.isCollidingPosition(new Rectangle((int)tile.X * Game1.tileSize, (int)tile.Y * Game1.tileSize, Game1.tileSize, Game1.tileSize), 
                                                       Game1.viewport, false, 0, false, null, false, false, false, false);
         
         // Check if tile is blocked for player pathfinding (but allow animal pathfinding)
-        var blockedForPlayer = farm.isCollidingPosition(new Rectangle((int)tile.X * 64, (int)tile.Y * 64, 64, 64), 
+        var blockedForPlayer = farm.isCollidingPosition(new Rectangle((int)tile.X * Game1.tileSize, (int)tile.Y * Game1.tileSize, Game1.tileSize, Game1.tileSize), 
                                                       Game1.viewport, true, 0, false, Game1.player, false, false, false, false);
             
         // Only completely reject tiles that are blocked for both animals and players (hard obstacles)
@@ -1019,11 +1019,11 @@ public class ModEntry : Mod
             {
                 tileInfo += $" Terrain: {terrain.GetType().Name}";
             }
-            if (farm.largeTerrainFeatures?.Any(ltf => ltf.getBoundingBox().Contains((int)tile.X * 64, (int)tile.Y * 64)) == true)
+            if (farm.largeTerrainFeatures?.Any(ltf => ltf.getBoundingBox().Contains((int)tile.X * Game1.tileSize, (int)tile.Y * Game1.tileSize)) == true)
             {
                 tileInfo += " LargeTerrainFeature";
             }
-            if (farm.buildings?.Any(b => b.GetBoundingBox().Contains((int)tile.X * 64, (int)tile.Y * 64)) == true)
+            if (farm.buildings?.Any(b => b.GetBoundingBox().Contains((int)tile.X * Game1.tileSize, (int)tile.Y * Game1.tileSize)) == true)
             {
                 tileInfo += " Building";
             }

@@ -128,6 +128,7 @@ namespace StardewValley
     {
         public const int farmingSkill = 0;
         public const int foragingSkill = 2;
+        public const int botanist = 16;
 
         public long UniqueMultiplayerID { get; set; }
         public int FarmingLevel { get; set; }

@@ -101,12 +101,12 @@ public class RuleTests
     }
 
     [Fact]
-    public void TheBarnOwnersProfession16MakesTrufflesIridium()
+    public void TheBarnOwnerBeingABotanistMakesTrufflesIridium()
     {
         var world = new World();
         var chest = world.Grabber(world.Barn);
         World.Put(world.Farm, 43, 26, "430");
-        Game1.player.professions.Add(16);
+        Game1.player.professions.Add(Farmer.botanist);
 
         world.Load().DayStart();
 
