@@ -396,14 +396,14 @@ public class ModEntry : Mod
         
         // First, find all fence tiles and building perimeter tiles
         var allBarrierTiles = new List<Vector2>();
-        var fenceCount = 0;
+        var checkedTileCount = 0;
         
         for (int x = searchMinX; x < searchMaxX; x++)
         {
             for (int y = searchMinY; y < searchMaxY; y++)
             {
                 var tile = new Vector2(x, y);
-                fenceCount++;
+                checkedTileCount++;
                 
                 // Check if this is a fence
                 if (IsFenceAt(farm, tile))
@@ -456,7 +456,7 @@ public class ModEntry : Mod
             this.LogInfo($"    Filtered out {removedCount} isolated boundary pieces");
         }
         
-        this.LogInfo($"    Checked {fenceCount} tiles, found {fenceTileCount} fence pieces and {allBarrierTiles.Count - fenceTileCount} building perimeter pieces (total: {allBarrierTiles.Count})");
+        this.LogInfo($"    Checked {checkedTileCount} tiles, found {fenceTileCount} fence pieces and {allBarrierTiles.Count - fenceTileCount} building perimeter pieces (total: {allBarrierTiles.Count})");
         
         if (allBarrierTiles.Count > 20) 
         {
