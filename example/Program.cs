@@ -28,7 +28,7 @@ Game1.cropData["472"] = new CropData { HarvestItemId = "24" };
 Game1.cropData["473"] = new CropData { HarvestItemId = "188", RegrowDays = 3 };
 Game1.cropData["427"] = new CropData { HarvestItemId = "591" };
 Game1.cropData["476"] = new CropData { HarvestItemId = "248", HarvestMinStack = 1, HarvestMaxStack = 2 };
-Game1.fruitTreeData["629"] = new FruitTreeData { Fruit = { new GenericSpawnItemData { ItemId = "(O)634" } } };
+Game1.fruitTreeData["629"] = new FruitTreeData();
 Game1.wildTreeData["1"] = new WildTreeData { SeedItemId = "(O)309", TapItems = { new GenericSpawnItemData { ItemId = "(O)725" } } };
 Game1.uniqueIDForThisGame = 123456789;
 Game1.daysPlayed = 30;

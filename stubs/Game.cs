@@ -326,10 +326,7 @@ namespace StardewValley.GameData.Crops
 
 namespace StardewValley.GameData.FruitTrees
 {
-    public class FruitTreeData
-    {
-        public List<GenericSpawnItemData> Fruit { get; set; } = new();
-    }
+    public class FruitTreeData { }
 }
 
 namespace StardewValley.GameData.WildTrees

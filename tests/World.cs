@@ -53,7 +53,7 @@ public class World
             ["473"] = new CropData { HarvestItemId = "188", RegrowDays = 3 },
             ["427"] = new CropData { HarvestItemId = "591" },
         };
-        Game1.fruitTreeData = new() { ["629"] = new FruitTreeData { Fruit = { new GenericSpawnItemData { ItemId = "(O)634" } } } };
+        Game1.fruitTreeData = new() { ["629"] = new FruitTreeData() };
         Game1.wildTreeData = new() { ["1"] = new WildTreeData { SeedItemId = "(O)309", TapItems = { new GenericSpawnItemData { ItemId = "(O)725" } } } };
         Game1.player = new Farmer { UniqueMultiplayerID = 7 };
         Game1.locations = new() { Farm, Greenhouse, FarmHouse };
